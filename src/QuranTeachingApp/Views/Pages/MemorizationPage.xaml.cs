@@ -78,7 +78,7 @@ public partial class MemorizationPage : Page
             int totalCompleted = progressList.Where(p => p.Status == "Completed").Count();
             int totalInProgress = progressList.Where(p => p.Status == "InProgress").Count();
             // Average throws on an empty sequence, so a student with no records shows 0 instead.
-            double averageProgress = progressList.Any() ? progressList.Average(p => p.CompletionPercentage) : 0;
+            double averageProgress = progressList.Any() ? (double)progressList.Average(p => p.CompletionPercentage) : 0;
 
             var langSvc = QuranTeachingApp.Services.LanguageService.Instance;
             // The denominator is fixed at 114. Every record with status "Completed" counts, so two
