@@ -149,13 +149,14 @@ namespace QuranTeachingApp.Views.Pages
 
                 // Today's attendance
                 var today = DateTime.Today;
-                // Rows with any status count toward the total, and only the status "Present"
-                // counts as present. Example: 18 present out of 24 rows gives 75.0%.
+                // Rows with any status count toward the total, and only the StatusPresent text that
+                // AttendancePage saves ("حاضر") counts as present. Example: 18 present out of 24 rows
+                // gives 75.0%.
                 var todayAttendance = await context.Attendances
                     .Where(a => a.AttendanceDate.Date == today)
                     .CountAsync();
                 var presentToday = await context.Attendances
-                    .Where(a => a.AttendanceDate.Date == today && a.Status == "Present")
+                    .Where(a => a.AttendanceDate.Date == today && a.Status == LanguageService.Instance.GetString("StatusPresent"))
                     .CountAsync();
 
                 // When there are no rows for today, 0% is shown instead of dividing by zero.
