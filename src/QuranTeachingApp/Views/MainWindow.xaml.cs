@@ -59,6 +59,7 @@ public partial class MainWindow : Window
         "LessonsPage" => new LessonsPage(),
         "AttendancePage" => new AttendancePage(),
         "MemorizationPage" => new MemorizationPage(),
+        "AssessmentsPage" => new AssessmentsPage(),
         "PaymentsPage" => new PaymentsPage(),
         "FinancePage" => new FinancePage(),
         "ReportsPage" => new ReportsPage(),
