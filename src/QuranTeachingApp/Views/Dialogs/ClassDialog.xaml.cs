@@ -94,12 +94,14 @@ namespace QuranTeachingApp.Views.Dialogs
                     // Both name columns receive the same trimmed text.
                     _existingClass.ClassNameArabic = className;
                     _existingClass.TeacherID = teacher.TeacherID;
+                    _existingClass.Teacher = teacher;
                     _existingClass.MaxStudents = maxStudents;
                     _existingClass.Schedule = TxtSchedule.Text?.Trim() ?? string.Empty;
                     // An indeterminate checkbox counts as active.
                     _existingClass.IsActive = ChkActive.IsChecked ?? true;
                     // _existingClass comes from the caller, not this context. Update attaches it
-                    // and marks every column modified.
+                    // and marks every column modified; its Teacher is the selected teacher this
+                    // context already tracks, so no second instance of it is attached.
                     _context.Classes.Update(_existingClass);
                 }
                 else
