@@ -70,7 +70,7 @@ namespace QuranTeachingApp.Views.Pages
                 // A cleared picker falls back to the same defaults the constructor sets,
                 // recomputed at click time.
                 var dateFrom = DpDateFrom.SelectedDate ?? DateTime.Now.AddMonths(-1);
-                var dateTo = DpDateTo.SelectedDate ?? DateTime.Now;
+                var dateTo = (DpDateTo.SelectedDate ?? DateTime.Now).Date.AddDays(1).AddTicks(-1);
 
                 // Old output is removed before querying. If generation throws, the page stays
                 // empty and print refuses to run.
