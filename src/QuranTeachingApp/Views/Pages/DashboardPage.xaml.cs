@@ -18,8 +18,8 @@ namespace QuranTeachingApp.Views.Pages
     public partial class DashboardPage : Page
     {
         /// <summary>
-        /// Ticks once a second while the page is loaded; it is started in the constructor and
-        /// stopped on Unloaded.
+        /// Ticks once a second while the page is loaded; it is started in the constructor,
+        /// stopped on Unloaded and started again on Loaded.
         /// </summary>
         private DispatcherTimer _timer;
 
@@ -88,7 +88,7 @@ namespace QuranTeachingApp.Views.Pages
         private void DashboardPage_Unloaded(object sender, RoutedEventArgs e)
         {
             // Stops the timer so it no longer updates this page after it leaves the view. Loaded
-            // does not start it again, so the clock stays frozen if the page comes back.
+            // starts it again when the page comes back.
             _timer?.Stop();
         }
 
@@ -96,6 +96,8 @@ namespace QuranTeachingApp.Views.Pages
         {
             try
             {
+                _timer?.Start();
+
                 // Update logged in user display
                 var currentUser = AuthService.Instance.CurrentUser;
                 if (currentUser != null)
