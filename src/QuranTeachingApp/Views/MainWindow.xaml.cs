@@ -19,7 +19,7 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// Shows each menu button whose page AuthService allows; the Users page is for administrators
-    /// only. Then opens the dashboard.
+    /// only. Then opens the page of the first button shown, and none when no button is shown.
     /// </summary>
     private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
     {
@@ -40,7 +40,11 @@ public partial class MainWindow : Window
             Log.Error(ex, "Error loading the menu permissions");
         }
 
-        MainFrame.Navigate(new DashboardPage());
+        var first = MenuPanel.Children.OfType<Button>().FirstOrDefault(b => b.Visibility == Visibility.Visible);
+        if (first is { Tag: string firstPage })
+        {
+            MainFrame.Navigate(CreatePage(firstPage));
+        }
     }
 
     private void MenuButton_Click(object sender, RoutedEventArgs e)
