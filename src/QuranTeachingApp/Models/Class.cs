@@ -13,4 +13,7 @@ public class Class
     public DateTime StartDate { get; set; } = DateTime.Now;
 
     public ICollection<ClassStudent> ClassStudents { get; set; } = new List<ClassStudent>();
+
+    public override string ToString() =>
+        !string.IsNullOrEmpty(ClassNameArabic) ? ClassNameArabic : ClassName;
 }

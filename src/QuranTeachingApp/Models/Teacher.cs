@@ -22,4 +22,6 @@ public class Teacher
     public ICollection<Class> Classes { get; set; } = new List<Class>();
 
     public string FullName => $"{FirstName} {LastName}".Trim();
+
+    public override string ToString() => FullName;
 }
