@@ -181,12 +181,11 @@ namespace QuranTeachingApp.Views.Dialogs
 
             // Load date and scores
             DpAssessmentDate.SelectedDate = _existingAssessment.AssessmentDate;
-            // A missing score is shown as "0", so saving an unchanged edit stores 0 rather than
-            // null.
-            TxtTajweedScore.Text = _existingAssessment.TajweedScore?.ToString() ?? "0";
-            TxtFluencyScore.Text = _existingAssessment.FluencyScore?.ToString() ?? "0";
-            TxtMemorizationScore.Text = _existingAssessment.MemorizationScore?.ToString() ?? "0";
-            TxtOverallScore.Text = _existingAssessment.OverallScore?.ToString() ?? "0";
+            // A missing score is shown blank, so saving an unchanged edit keeps it null.
+            TxtTajweedScore.Text = _existingAssessment.TajweedScore?.ToString() ?? "";
+            TxtFluencyScore.Text = _existingAssessment.FluencyScore?.ToString() ?? "";
+            TxtMemorizationScore.Text = _existingAssessment.MemorizationScore?.ToString() ?? "";
+            TxtOverallScore.Text = _existingAssessment.OverallScore?.ToString() ?? "";
             // Arabic feedback is shown when present, otherwise the other feedback field.
             TxtFeedback.Text = _existingAssessment.FeedbackArabic ?? _existingAssessment.Feedback;
         }
