@@ -253,9 +253,12 @@ namespace QuranTeachingApp.Views.Dialogs
                         assessment.FluencyScore = fluencyScore;
                         assessment.MemorizationScore = memorizationScore;
                         assessment.OverallScore = overallScore;
-                        // Both feedback columns receive the same trimmed text.
+                        // The box shows the Arabic feedback, so the other column takes the text
+                        // only where it was empty or held the same text; distinct content stays.
+                        if (assessment.FeedbackArabic == null || assessment.Feedback == null ||
+                            assessment.Feedback == assessment.FeedbackArabic)
+                            assessment.Feedback = TxtFeedback.Text.Trim();
                         assessment.FeedbackArabic = TxtFeedback.Text.Trim();
-                        assessment.Feedback = TxtFeedback.Text.Trim();
                     }
                 }
                 else
