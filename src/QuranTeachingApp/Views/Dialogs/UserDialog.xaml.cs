@@ -132,9 +132,11 @@ namespace QuranTeachingApp.Views.Dialogs
             }
             catch (Exception ex)
             {
-                // The failure is only logged, so the user sees all boxes unticked. Saving in that
-                // state removes every page grant.
+                // The boxes stay unticked, and saving them would remove every page grant, so the
+                // error is shown and saving is turned off.
                 Serilog.Log.Error(ex, "Error loading user permissions");
+                MessageBox.Show("خطأ في تحميل الصلاحيات: " + ex.Message, "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
+                BtnSave.IsEnabled = false;
             }
         }
 
