@@ -153,6 +153,9 @@ namespace QuranTeachingApp.Views.Dialogs
             catch (Exception ex)
             {
                 Log.Error(ex, "Error adding students to class");
+                // The failed rows must not stay tracked as Added, or the next save would insert them
+                // again; the grid's rows are re-attached by the next Remove or reload.
+                _context.ChangeTracker.Clear();
                 MessageBox.Show($"خطأ في إضافة الطلاب: {ex.Message}", "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -161,8 +164,9 @@ namespace QuranTeachingApp.Views.Dialogs
         {
             try
             {
-                // The selected row is an entity tracked by this context, so Remove needs no extra
-                // lookup. Only the enrollment row is deleted, never the Student.
+                // The selected row is an entity tracked by this context, or attached again by Remove
+                // after a failed save cleared the tracker, so Remove needs no extra lookup. Only
+                // the enrollment row is deleted, never the Student.
                 if (DgCurrentStudents.SelectedItem is ClassStudent selectedEnrollment)
                 {
                     var result = MessageBox.Show(
@@ -193,6 +197,8 @@ namespace QuranTeachingApp.Views.Dialogs
             catch (Exception ex)
             {
                 Log.Error(ex, "Error removing student from class");
+                // A failed removal must not stay tracked as Deleted for the next save.
+                _context.ChangeTracker.Clear();
                 MessageBox.Show($"خطأ في إزالة الطالب: {ex.Message}", "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
