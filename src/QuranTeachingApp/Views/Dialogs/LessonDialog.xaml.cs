@@ -81,13 +81,13 @@ namespace QuranTeachingApp.Views.Dialogs
                 {
                     DpLessonDate.SelectedDate = _existingLesson.LessonDate;
 
-                    // Surah items read "number - name", so a contains-match on the stored Arabic
-                    // name finds the item. If SurahNameArabic is null the search term is empty and
-                    // the first item is chosen.
+                    // Surah items read "number - name" and Save stores the name after " - ", so the
+                    // item whose name equals the stored one is chosen, not one that merely contains
+                    // it. If SurahNameArabic is null no item matches and the first stays selected.
                     foreach (ComboBoxItem item in CmbSurah.Items)
                     {
                         var content = item.Content?.ToString() ?? "";
-                        if (content.Contains(_existingLesson.SurahNameArabic ?? ""))
+                        if (content == _existingLesson.SurahNameArabic || content.EndsWith(" - " + _existingLesson.SurahNameArabic))
                         {
                             CmbSurah.SelectedItem = item;
                             break;
