@@ -153,12 +153,22 @@ namespace QuranTeachingApp.Views.Pages
             // Try to get from button Tag first (for row buttons)
             if (sender is Button button && button.Tag != null)
             {
-                // Tag is bound to the int DonationID, so Convert.ToInt32 gets an int back. This
-                // lookup is outside the try block, so a database failure here is not caught by the
-                // handler's catch.
-                int donationId = Convert.ToInt32(button.Tag);
-                using var context = new QuranDbContext();
-                donation = await context.Donations.FindAsync(donationId);
+                // Tag is bound to the int DonationID, so Convert.ToInt32 gets an int back. A
+                // failed lookup is shown here, since it would otherwise escape this async void
+                // handler.
+                try
+                {
+                    int donationId = Convert.ToInt32(button.Tag);
+                    using var context = new QuranDbContext();
+                    donation = await context.Donations.FindAsync(donationId);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "Error loading donation for receipt");
+                    MessageBox.Show($"خطأ في الطباعة: {ex.Message}", "خطأ", 
+                        MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
             }
             else if (DonationsDataGrid.SelectedItem is Donation selectedDonation)
             {
