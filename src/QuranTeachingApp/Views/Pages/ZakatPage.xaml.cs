@@ -143,13 +143,22 @@ namespace QuranTeachingApp.Views.Pages
             // database. The selected-row branch applies only when the sender has no Tag.
             if (sender is Button btn && btn.Tag != null)
             {
-                // Convert.ToInt32 and the database lookup sit outside the try block, so their
-                // exceptions are not caught by this handler's catch.
-                var zakatId = Convert.ToInt32(btn.Tag);
-                using var context = new QuranDbContext();
-                // FindAsync can return null for a removed record, which falls through to the
-                // "select a record" warning.
-                zakat = await context.ZakatCollections.FindAsync(zakatId);
+                // A failure of Convert.ToInt32 or the lookup is shown here, since it would
+                // otherwise escape this async void handler.
+                try
+                {
+                    var zakatId = Convert.ToInt32(btn.Tag);
+                    using var context = new QuranDbContext();
+                    // FindAsync can return null for a removed record, which falls through to the
+                    // "select a record" warning.
+                    zakat = await context.ZakatCollections.FindAsync(zakatId);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "Error loading zakat for receipt");
+                    MessageBox.Show($"خطأ في الطباعة: {ex.Message}", "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
             }
             else if (ZakatDataGrid.SelectedItem is ZakatCollection selectedZakat)
             {
