@@ -1247,18 +1247,24 @@ namespace QuranTeachingApp.Services
             // The filter compares calendar dates only, so the time-of-day parts of both values are
             // ignored. Without a date, the list passed in is used as given.
             var filtered = filterDate.HasValue ? attendances.Where(a => a.AttendanceDate.Date == filterDate.Value.Date).ToList() : attendances;
-            var page = CreateGenericListPage(
-                filterDate.HasValue ? $"قائمة الحضور - {filterDate.Value:dd/MM/yyyy}" : "قائمة الحضور",
-                new[] { "الرقم", "الطالب", "الصف", "التاريخ", "الحالة" },
-                filtered.Take(30).Select((a, index) => new[] { 
+            var rows = filtered.Take(30).Select((a, index) => new[] { 
                     (index + 1).ToString(),
                     a.Student?.FullNameArabic ?? "",
                     a.Class?.ClassNameArabic ?? "",
                     a.AttendanceDate.ToString("dd/MM/yyyy"),
                     a.Status
-                }).ToList(),
-                schoolInfo);
-            document.Pages.Add(page);
+                }).ToList();
+            // Twenty rows fit below the header of one page, so the rest go on a second page. An
+            // empty list still gives one page.
+            for (int start = 0; start == 0 || start < rows.Count; start += 20)
+            {
+                var page = CreateGenericListPage(
+                    filterDate.HasValue ? $"قائمة الحضور - {filterDate.Value:dd/MM/yyyy}" : "قائمة الحضور",
+                    new[] { "الرقم", "الطالب", "الصف", "التاريخ", "الحالة" },
+                    rows.Skip(start).Take(20).ToList(),
+                    schoolInfo);
+                document.Pages.Add(page);
+            }
 
             return document;
         }
