@@ -1967,7 +1967,7 @@ namespace QuranTeachingApp.Services
 
         /// <summary>
         /// This is the only builder that does not set the paginator's page size and does not cap
-        /// the rows. Every transaction passed in becomes a row on the single page.
+        /// the rows. Every transaction passed in becomes a row, twenty rows a page.
         /// </summary>
         public static async Task<FixedDocument> CreateFinancialTransactionsDocument(List<QuranTeachingApp.Views.Pages.TransactionItem> transactions)
         {
@@ -1992,8 +1992,12 @@ namespace QuranTeachingApp.Services
             var data = transactions.Select(t => new[] { t.Date.ToString("dd/MM/yyyy"), t.Type, t.Description, t.Amount }).ToList();
             // The transactions page reuses the generic table, so its four columns each get a
             // quarter of the content width.
-            var page = CreateGenericListPage("المعاملات المالية", headers, data, schoolInfo);
-            document.Pages.Add(page);
+            // Twenty rows fit below the header of one page, so longer lists go on further pages.
+            for (int start = 0; start == 0 || start < data.Count; start += 20)
+            {
+                var page = CreateGenericListPage("المعاملات المالية", headers, data.Skip(start).Take(20).ToList(), schoolInfo);
+                document.Pages.Add(page);
+            }
 
             return document;
         }
