@@ -163,8 +163,8 @@ public partial class TeacherDialog : Window
             {
                 // Update existing teacher
                 var existingTeacher = await context.Teachers.FindAsync(_teacher.TeacherID);
-                // If the row was deleted elsewhere, nothing is tracked. SaveChangesAsync then
-                // writes nothing, yet the success message still shows.
+                // If the row was deleted elsewhere, the throw below reports it and the dialog stays
+                // open.
                 if (existingTeacher != null)
                 {
                     existingTeacher.FirstName = TxtFirstName.Text.Trim();
@@ -179,6 +179,7 @@ public partial class TeacherDialog : Window
                     existingTeacher.IsActive = ChkIsActive.IsChecked ?? true;
                     existingTeacher.PhotoPath = TxtPhotoPath.Text.Trim();
                 }
+                else throw new InvalidOperationException("السجل غير موجود، ربما تم حذفه");
             }
 
             await context.SaveChangesAsync();
