@@ -68,10 +68,9 @@ namespace QuranTeachingApp.Views.Dialogs
                 ZakatCollection zakat;
                 if (_existingZakat != null)
                 {
-                    // If the row was deleted meanwhile, the new object is never added to the
-                    // context, so SaveChangesAsync writes nothing, yet the dialog still closes as
-                    // if it succeeded.
-                    zakat = await context.ZakatCollections.FindAsync(_existingZakat.ZakatID) ?? new ZakatCollection();
+                    // If the row was deleted meanwhile, the throw is reported below and the dialog
+                    // stays open.
+                    zakat = await context.ZakatCollections.FindAsync(_existingZakat.ZakatID) ?? throw new InvalidOperationException("السجل غير موجود، ربما تم حذفه");
                 }
                 else
                 {
