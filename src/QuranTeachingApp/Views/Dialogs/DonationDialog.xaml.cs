@@ -73,9 +73,8 @@ namespace QuranTeachingApp.Views.Dialogs
                 if (_existingDonation != null)
                 {
                     // Reloads the row by key so this context tracks it. If the row is gone, the
-                    // new Donation is neither added nor tracked, so SaveChangesAsync writes
-                    // nothing and the dialog still closes with true.
-                    donation = await db.Donations.FindAsync(_existingDonation.DonationID) ?? new Donation();
+                    // throw is reported below and the dialog stays open.
+                    donation = await db.Donations.FindAsync(_existingDonation.DonationID) ?? throw new InvalidOperationException("السجل غير موجود، ربما تم حذفه");
                 }
                 else
                 {
