@@ -107,9 +107,8 @@ namespace QuranTeachingApp.Views.Dialogs
                 Expense expense;
                 if (_existingExpense != null)
                 {
-                    // If the row was deleted, the new Expense is not added to the context, so
-                    // nothing is saved but the dialog still reports success.
-                    expense = await db.Expenses.FindAsync(_existingExpense.ExpenseID) ?? new Expense();
+                    // If the row was deleted, the throw is reported below and the dialog stays open.
+                    expense = await db.Expenses.FindAsync(_existingExpense.ExpenseID) ?? throw new InvalidOperationException("السجل غير موجود، ربما تم حذفه");
                 }
                 else
                 {
