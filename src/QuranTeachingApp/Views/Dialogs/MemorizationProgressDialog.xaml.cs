@@ -129,8 +129,8 @@ namespace QuranTeachingApp.Views.Dialogs
                 // ✅ 2. DATABASE OPERATIONS
                 using var context = new QuranDbContext();
 
-                // The edit path reloads the row by ID in this new context. If the row is gone,
-                // nothing changes, yet the success message still shows.
+                // The edit path reloads the row by ID in this new context. If the row is gone, the
+                // throw is reported below and the dialog stays open.
                 if (_existingProgress != null)
                 {
                     // تعديل
@@ -147,6 +147,7 @@ namespace QuranTeachingApp.Views.Dialogs
                         progress.StartDate = DpStartDate.SelectedDate ?? DateTime.Now;
                         progress.CompletionDate = DpCompletionDate.SelectedDate;
                     }
+                    else throw new InvalidOperationException("السجل غير موجود، ربما تم حذفه");
                 }
                 else
                 {
