@@ -151,6 +151,8 @@ public partial class TeacherSalaryDialog : Window
                     salary.PaymentMethodArabic = paymentMethod;
                     salary.Notes = TxtNotes.Text;
                 }
+                // A row deleted elsewhere is reported by the catch below, and the dialog stays open.
+                else throw new InvalidOperationException("السجل غير موجود، ربما تم حذفه");
             }
             else
             {
