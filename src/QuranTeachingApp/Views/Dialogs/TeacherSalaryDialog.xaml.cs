@@ -54,9 +54,11 @@ public partial class TeacherSalaryDialog : Window
         {
             using var context = new QuranDbContext();
 
-            // Load Teachers
+            // Load Teachers: the active ones, and in edit mode the salary's own teacher even when
+            // inactive, so it stays selected.
+            var salaryTeacherId = _existingSalary?.TeacherID;
             var teachers = await context.Teachers
-                .Where(t => t.IsActive)
+                .Where(t => t.IsActive || t.TeacherID == salaryTeacherId)
                 .OrderBy(t => t.FirstNameArabic)
                 .ToListAsync();
 
