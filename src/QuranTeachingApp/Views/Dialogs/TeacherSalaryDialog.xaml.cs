@@ -103,9 +103,10 @@ public partial class TeacherSalaryDialog : Window
         }
         catch (Exception ex)
         {
-            // A load failure is only logged. The dialog stays open with an empty teacher list, so
-            // save is rejected at validation.
+            // The failure is shown. The dialog stays open with an empty teacher list, so save is
+            // rejected at validation.
             Log.Error(ex, "Error loading dialog data");
+            MessageBox.Show($"خطأ في تحميل البيانات: {ex.Message}", "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
