@@ -27,7 +27,7 @@ namespace QuranTeachingApp.Views.Pages
             await LoadPayments();
         }
 
-        private async Task LoadPayments()
+        private async Task<bool> LoadPayments()
         {
             try
             {
@@ -56,20 +56,22 @@ namespace QuranTeachingApp.Views.Pages
                 // assigned again.
                 PaymentsDataGrid.ItemsSource = null;
                 PaymentsDataGrid.ItemsSource = payments;
+                return true;
             }
             catch (Exception ex)
             {
                 Log.Error(ex, "Error loading payments");
                 MessageBox.Show("خطأ في تحميل المدفوعات: " + ex.Message, "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
         }
 
         private async void BtnRefresh_Click(object sender, RoutedEventArgs e)
         {
-            await LoadPayments();
-            // LoadPayments catches its own errors, so this success message follows the error box
-            // when loading fails.
-            MessageBox.Show("تم تحديث قائمة المدفوعات بنجاح! ✅", "نجح", MessageBoxButton.OK, MessageBoxImage.Information);
+            // LoadPayments catches and shows its own errors, so success is shown only when it
+            // returns true.
+            if (await LoadPayments())
+                MessageBox.Show("تم تحديث قائمة المدفوعات بنجاح! ✅", "نجح", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
