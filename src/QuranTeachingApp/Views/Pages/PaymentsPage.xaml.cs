@@ -205,6 +205,7 @@ namespace QuranTeachingApp.Views.Pages
             catch (Exception ex)
             {
                 Log.Error(ex, "Error searching payments");
+                MessageBox.Show("خطأ في البحث: " + ex.Message, "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
