@@ -238,6 +238,7 @@ namespace QuranTeachingApp.Views.Pages
             catch (Exception ex)
             {
                 Log.Error(ex, "Error filtering payments");
+                MessageBox.Show("خطأ في تصفية المدفوعات: " + ex.Message, "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
