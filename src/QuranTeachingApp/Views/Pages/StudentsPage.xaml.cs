@@ -15,6 +15,10 @@ namespace QuranTeachingApp.Views.Pages
     public partial class StudentsPage : Page
     {
         private readonly LanguageService _languageService;
+        /// <summary>
+        /// Counts the loads started, so that only the latest one fills the grid.
+        /// </summary>
+        private int _loadVersion;
 
         public StudentsPage()
         {
@@ -43,6 +47,7 @@ namespace QuranTeachingApp.Views.Pages
 
         private async Task LoadStudents(string searchText = "")
         {
+            var version = ++_loadVersion;
             try
             {
                 // Add a small delay to ensure UI is ready
@@ -68,6 +73,8 @@ namespace QuranTeachingApp.Views.Pages
                 // Each call replaces ItemsSource with a fresh list, which clears the current grid
                 // selection.
                 var students = await query.OrderBy(s => s.StudentID).ToListAsync();
+                // A load started later has the newer search text, so this one's rows are dropped.
+                if (version != _loadVersion) return;
                 StudentsDataGrid.ItemsSource = students;
             }
             catch (Exception ex)
@@ -156,8 +163,8 @@ namespace QuranTeachingApp.Views.Pages
 
         private async void SearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Runs a query on every keystroke; loads may finish out of order, and the last one to
-            // complete sets the grid.
+            // Runs a query on every keystroke; loads may finish out of order, and only the last one
+            // started sets the grid.
             await LoadStudents(SearchTextBox.Text);
         }
 
