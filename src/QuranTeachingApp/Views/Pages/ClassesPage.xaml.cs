@@ -14,6 +14,11 @@ namespace QuranTeachingApp.Views.Pages
     /// </summary>
     public partial class ClassesPage : Page
     {
+        /// <summary>
+        /// Counts the loads started, so that only the latest one fills the grid.
+        /// </summary>
+        private int _loadVersion;
+
         public ClassesPage()
         {
             InitializeComponent();
@@ -32,6 +37,7 @@ namespace QuranTeachingApp.Views.Pages
         /// </summary>
         private async Task LoadClasses(string searchText = "")
         {
+            var version = ++_loadVersion;
             try
             {
                 using var context = new QuranDbContext();
@@ -51,6 +57,8 @@ namespace QuranTeachingApp.Views.Pages
 
                 // Ordering by ClassID keeps the grid order stable between reloads and searches.
                 var classes = await query.OrderBy(c => c.ClassID).ToListAsync();
+                // A load started later has the newer search text, so this one's rows are dropped.
+                if (version != _loadVersion) return;
                 // The grid's ItemsSource is a List<Class>; the CSV export reads it back, so it
                 // exports only what the current search shows.
                 ClassesDataGrid.ItemsSource = classes;
@@ -166,7 +174,7 @@ namespace QuranTeachingApp.Views.Pages
 
         /// <summary>
         /// Runs a database query on every keystroke; loads that overlap can finish out of order,
-        /// and the last one to finish sets the grid.
+        /// and only the last one started sets the grid.
         /// </summary>
         private async void SearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
