@@ -15,6 +15,11 @@ namespace QuranTeachingApp.Views.Pages
     public partial class DonationsPage : Page
     {
         /// <summary>
+        /// Counts the loads started, so that only the latest one fills the grid.
+        /// </summary>
+        private int _loadVersion;
+
+        /// <summary>
         /// Code-behind for the donations list. Every load, delete and receipt lookup opens its own
         /// short-lived QuranDbContext, so the grid holds detached Donation objects, not tracked
         /// entities.
@@ -37,6 +42,7 @@ namespace QuranTeachingApp.Views.Pages
         /// </summary>
         private async System.Threading.Tasks.Task LoadDonations(string? searchText = null)
         {
+            var version = ++_loadVersion;
             try
             {
                 using var context = new QuranDbContext();
@@ -53,6 +59,8 @@ namespace QuranTeachingApp.Views.Pages
                 // Newest donation first. The print report and CSV export keep this order because
                 // they reuse the bound list.
                 var list = await query.OrderByDescending(d => d.DonationDate).ToListAsync();
+                // A load started later has the newer search text, so this one's rows are dropped.
+                if (version != _loadVersion) return;
                 DonationsDataGrid.ItemsSource = list;
             }
             catch (Exception ex)
@@ -70,7 +78,7 @@ namespace QuranTeachingApp.Views.Pages
 
         /// <summary>
         /// Runs a full database query on every keystroke, with no debounce. Loads can overlap, and
-        /// whichever finishes last sets the grid.
+        /// only the last one started sets the grid.
         /// </summary>
         private async void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
