@@ -15,6 +15,10 @@ namespace QuranTeachingApp.Views.Dialogs
         private readonly LanguageService _languageService;
         private Assessment? _existingAssessment;
         private Student? _selectedStudent;
+        /// <summary>
+        /// Counts the student searches started, so that only the latest one fills the popup.
+        /// </summary>
+        private int _searchVersion;
 
         /// <summary>
         /// Today is preset as the assessment date. Data loading waits for Loaded so the controls
@@ -82,6 +86,7 @@ namespace QuranTeachingApp.Views.Dialogs
 
         private async Task LoadStudents(string searchText = "")
         {
+            var version = ++_searchVersion;
             try
             {
                 using var context = new QuranDbContext();
@@ -109,6 +114,8 @@ namespace QuranTeachingApp.Views.Dialogs
                     .Take(10)
                     .ToListAsync();
                 
+                // A search started later has the newer text, so this one's results are dropped.
+                if (version != _searchVersion) return;
                 StudentSearchResults.ItemsSource = students;
                 // The popup is shown only when there is at least one match.
                 StudentSearchPopup.IsOpen = students.Any();
