@@ -17,6 +17,12 @@ namespace QuranTeachingApp.Views.Pages
     public partial class TeacherSalariesPage : Page
     {
         /// <summary>
+        /// Counts the loads started, so that only the latest one, with every filter set, fills the
+        /// grid.
+        /// </summary>
+        private int _loadVersion;
+
+        /// <summary>
         /// Runs the filter setup before the Loaded hook is attached. Setting SelectedIndex raises
         /// SelectionChanged, so Filter_Changed can start loads before the page is loaded.
         /// </summary>
@@ -64,6 +70,7 @@ namespace QuranTeachingApp.Views.Pages
         /// </summary>
         private async Task LoadSalaries()
         {
+            var version = ++_loadVersion;
             try
             {
                 using var context = new QuranDbContext();
@@ -81,6 +88,8 @@ namespace QuranTeachingApp.Views.Pages
                 }
 
                 var salaries = await query.OrderByDescending(s => s.PaymentDate).ToListAsync();
+                // A load started later has the newer filters, so this one's rows are dropped.
+                if (version != _loadVersion) return;
                 // The grid holds a List<TeacherSalary>. CSV export depends on this to read back
                 // exactly the rows currently shown.
                 SalariesDataGrid.ItemsSource = salaries;
