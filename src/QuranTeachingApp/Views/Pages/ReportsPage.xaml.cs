@@ -210,7 +210,7 @@ namespace QuranTeachingApp.Views.Pages
 
             foreach (var classItem in classes)
             {
-                report += $"• {classItem.ClassNameArabic}\n";
+                report += $"• {classItem.ClassNameArabic ?? classItem.ClassName}\n";
                 report += $"  المعلم: {classItem.Teacher?.FullName ?? "غير محدد"}\n";
                 report += $"  عدد الطلاب: {classItem.ClassStudents.Count}/{classItem.MaxStudents}\n";
                 report += $"  الحالة: {(classItem.IsActive ? "نشط" : "غير نشط")}\n\n";
