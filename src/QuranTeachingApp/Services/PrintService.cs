@@ -1164,7 +1164,7 @@ namespace QuranTeachingApp.Services
                     cls.ClassNameArabic ?? cls.ClassName,
                     cls.Teacher?.FullName ?? "",
                     cls.Schedule ?? "",
-                    cls.MaxStudents.ToString()
+                    $"{cls.ClassStudents.Count}/{cls.MaxStudents}"
                 };
 
                 for (int i = 0; i < data.Length; i++)

@@ -190,6 +190,7 @@ namespace QuranTeachingApp.Views.Pages
                 // grid order.
                 var classes = await context.Classes
                     .Include(c => c.Teacher)
+                    .Include(c => c.ClassStudents)
                     .ToListAsync();
 
                 var document = await PrintService.CreateClassListDocument(classes);
