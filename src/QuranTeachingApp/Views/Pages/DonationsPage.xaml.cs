@@ -134,9 +134,9 @@ namespace QuranTeachingApp.Views.Pages
                         {
                             context.Donations.Remove(dbDonation);
                             await context.SaveChangesAsync();
-                            // The reload passes no search text, so after a delete the grid shows
-                            // all donations even while SearchBox still holds text.
-                            await LoadDonations();
+                            // The reload keeps the search text, so the grid, the print and the
+                            // export still match what SearchBox holds.
+                            await LoadDonations(SearchBox.Text);
                         }
                     }
                     catch (Exception ex)
