@@ -81,32 +81,32 @@ namespace QuranTeachingApp.Views.Pages
                 // built.
                 using (var context = new QuranDbContext())
                 {
-                    string reportHtml = "";
+                    string reportText = "";
                     // An unknown or null Tag matches no case and displays an empty string.
                     // _currentReportData then keeps whatever the previous report left.
                     switch (reportType)
                     {
                         case "Student":
-                            reportHtml = await GenerateStudentReport(context, dateFrom, dateTo);
+                            reportText = await GenerateStudentReport(context, dateFrom, dateTo);
                             break;
                         case "Class":
-                            reportHtml = await GenerateClassReport(context, dateFrom, dateTo);
+                            reportText = await GenerateClassReport(context, dateFrom, dateTo);
                             break;
                         case "Teacher":
-                            reportHtml = await GenerateTeacherReport(context, dateFrom, dateTo);
+                            reportText = await GenerateTeacherReport(context, dateFrom, dateTo);
                             break;
                         case "Attendance":
-                            reportHtml = await GenerateAttendanceReport(context, dateFrom, dateTo);
+                            reportText = await GenerateAttendanceReport(context, dateFrom, dateTo);
                             break;
                         case "Memorization":
-                            reportHtml = await GenerateMemorizationReport(context, dateFrom, dateTo);
+                            reportText = await GenerateMemorizationReport(context, dateFrom, dateTo);
                             break;
                         case "Assessments":
-                            reportHtml = await GenerateAssessmentsReport(context, dateFrom, dateTo);
+                            reportText = await GenerateAssessmentsReport(context, dateFrom, dateTo);
                             break;
                     }
 
-                    DisplayReport(reportHtml);
+                    DisplayReport(reportText);
                 }
             }
             catch (Exception ex)
@@ -116,13 +116,13 @@ namespace QuranTeachingApp.Views.Pages
             }
         }
 
-        private void DisplayReport(string htmlContent)
+        private void DisplayReport(string reportText)
         {
             // The report string is shown as plain wrapped text, so nothing in it is interpreted as
             // markup.
             var textBlock = new TextBlock
             {
-                Text = htmlContent,
+                Text = reportText,
                 TextWrapping = TextWrapping.Wrap,
                 FontSize = 14,
                 Margin = new Thickness(20)
@@ -477,17 +477,17 @@ namespace QuranTeachingApp.Views.Pages
                     return;
                 }
 
-                var reportHtml = "";
+                var reportText = "";
                 // Only TextBlock children are gathered, one per line, in display order.
                 foreach (var child in ReportContent.Children)
                 {
                     if (child is TextBlock textBlock)
                     {
-                        reportHtml += textBlock.Text + "\n";
+                        reportText += textBlock.Text + "\n";
                     }
                 }
 
-                var printDialog = new PrintPreviewDialog(reportHtml);
+                var printDialog = new PrintPreviewDialog(reportText);
                 // Owning the dialog keeps it modal over this page's window.
                 printDialog.Owner = Window.GetWindow(this);
                 printDialog.ShowDialog();
