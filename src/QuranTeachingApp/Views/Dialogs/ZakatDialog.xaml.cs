@@ -38,7 +38,7 @@ namespace QuranTeachingApp.Views.Dialogs
             DpCollectionDate.SelectedDate = DateTime.Now;
 
             // أنواع الزكاة
-            CmbZakatType.ItemsSource = ZakatCollection.ZakatTypes.Select(z => z.Item2).ToList();
+            CmbZakatType.ItemsSource = ZakatCollection.ZakatTypes.Select(z => z.Arabic).ToList();
             CmbZakatType.SelectedIndex = 0;
 
             // حالة التوزيع

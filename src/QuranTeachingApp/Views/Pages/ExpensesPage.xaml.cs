@@ -33,9 +33,9 @@ namespace QuranTeachingApp.Views.Pages
             // Index 0 is the "all" entry. LoadExpenses treats any index above 0 as a real
             // category.
             var categories = new List<string> { "الكل" };
-            // Takes Item2 of each Expense.Categories tuple. This must be the same text stored in
-            // CategoryArabic, because the filter compares the two strings for equality.
-            categories.AddRange(Expense.Categories.Select(c => c.Item2));
+            // Takes the Arabic name of each Expense.Categories entry. This must be the same text
+            // stored in CategoryArabic, because the filter compares the two strings for equality.
+            categories.AddRange(Expense.Categories.Select(c => c.Arabic));
             
             CmbCategory.ItemsSource = categories;
             CmbCategory.SelectedIndex = 0;
