@@ -38,7 +38,7 @@ namespace QuranTeachingApp.Views.Dialogs
 
                 // The items are Student entities from this context, so a selection must use an
                 // instance from this list, not one loaded elsewhere.
-                CmbStudent.ItemsSource = (System.Collections.IEnumerable)students;
+                CmbStudent.ItemsSource = students;
 
                 if (_existingPayment != null)
                 {
