@@ -103,7 +103,6 @@ namespace QuranTeachingApp.Views.Dialogs
         {
             try
             {
-                // 🔴 1. SURAH VALIDATION
                 if (CmbSurah.SelectedItem == null)
                 {
                     MessageBox.Show("الرجاء اختيار السورة", "خطأ", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -126,7 +125,6 @@ namespace QuranTeachingApp.Views.Dialogs
                 var selectedStatusItem = CmbStatus.SelectedItem as ComboBoxItem;
                 string selectedStatus = selectedStatusItem?.Tag?.ToString() ?? "InProgress";
 
-                // ✅ 2. DATABASE OPERATIONS
                 using var context = new QuranDbContext();
 
                 // The edit path reloads the row by ID in this new context. If the row is gone, the
@@ -140,7 +138,7 @@ namespace QuranTeachingApp.Views.Dialogs
                         progress.SurahNumber = surahNumber;
                         progress.SurahName = surahName;
                         progress.SurahNameArabic = surahName;
-                        progress.JuzNumber = int.Parse(selectedJuz ?? "1");
+                        progress.JuzNumber = int.Parse(selectedJuz);
                         progress.AyahsMemorized = ayahsMemorized;
                         progress.CompletionPercentage = (decimal)SliderCompletion.Value;
                         progress.Status = selectedStatus;
@@ -158,7 +156,7 @@ namespace QuranTeachingApp.Views.Dialogs
                         SurahNumber = surahNumber,
                         SurahName = surahName,
                         SurahNameArabic = surahName,
-                        JuzNumber = int.Parse(selectedJuz ?? "1"),
+                        JuzNumber = int.Parse(selectedJuz),
                         AyahsMemorized = ayahsMemorized,
                         CompletionPercentage = (decimal)SliderCompletion.Value,
                         Status = selectedStatus,
