@@ -17,7 +17,7 @@ namespace QuranTeachingApp.Views.Pages
     /// </summary>
     public partial class AttendancePage : Page, INotifyPropertyChanged
     {
-        public new event PropertyChangedEventHandler? PropertyChanged;
+        public event PropertyChangedEventHandler? PropertyChanged;
 
         private ObservableCollection<string> _statusOptions = new ObservableCollection<string>();
 
