@@ -182,14 +182,12 @@ namespace QuranTeachingApp.Views.Dialogs
                 var selectedSurah = (ComboBoxItem)CmbSurah.SelectedItem;
                 var selectedLessonType = ((ComboBoxItem)CmbLessonType.SelectedItem).Content.ToString() ?? string.Empty;
 
-                var surahNameArabic = selectedSurah.Content?.ToString() ?? "الفاتحة";
+                var surahItemText = selectedSurah.Content?.ToString() ?? "الفاتحة";
                 // Removes the number prefix: "2 - البقرة" becomes "البقرة". Content without " - "
-                // is used as is.
-                var surahArabicName = surahNameArabic.Contains(" - ")
-                    ? surahNameArabic.Substring(surahNameArabic.IndexOf(" - ") + 3)
-                    : surahNameArabic;
-                // SurahName gets the same Arabic text as SurahNameArabic.
-                var surahEnglishName = surahArabicName;
+                // is used as is. SurahName and SurahNameArabic both get this Arabic name.
+                var surahName = surahItemText.Contains(" - ")
+                    ? surahItemText.Substring(surahItemText.IndexOf(" - ") + 3)
+                    : surahItemText;
 
                 // Maps the lesson type, in English or Arabic, to its Arabic label. Checks run in
                 // order and the first match wins; anything unmatched stays "درس".
@@ -227,8 +225,8 @@ namespace QuranTeachingApp.Views.Dialogs
                         lesson.LessonDate = DpLessonDate.SelectedDate.Value;
                         lesson.ClassID = selectedClass.ClassID;
                         lesson.TeacherID = selectedTeacher.TeacherID;
-                        lesson.SurahName = surahEnglishName;
-                        lesson.SurahNameArabic = surahArabicName;
+                        lesson.SurahName = surahName;
+                        lesson.SurahNameArabic = surahName;
                         lesson.AyahStart = ayahStart;
                         lesson.AyahEnd = ayahEnd;
                         lesson.LessonType = selectedLessonType;
@@ -248,8 +246,8 @@ namespace QuranTeachingApp.Views.Dialogs
                         LessonDate = DpLessonDate.SelectedDate.Value,
                         ClassID = selectedClass.ClassID,
                         TeacherID = selectedTeacher.TeacherID,
-                        SurahName = surahEnglishName,
-                        SurahNameArabic = surahArabicName,
+                        SurahName = surahName,
+                        SurahNameArabic = surahName,
                         AyahStart = ayahStart,
                         AyahEnd = ayahEnd,
                         LessonType = selectedLessonType,
