@@ -138,10 +138,10 @@ namespace QuranTeachingApp.Views.Pages
                         // Re-fetches by key in a new context because the grid row came from a
                         // context already disposed. If the row was already removed elsewhere,
                         // nothing happens.
-                        var del = await context.TeacherSalaries.FindAsync(salary.SalaryID);
-                        if (del != null)
+                        var salaryToDelete = await context.TeacherSalaries.FindAsync(salary.SalaryID);
+                        if (salaryToDelete != null)
                         {
-                            context.TeacherSalaries.Remove(del);
+                            context.TeacherSalaries.Remove(salaryToDelete);
                             await context.SaveChangesAsync();
                             await LoadSalaries();
                         }
