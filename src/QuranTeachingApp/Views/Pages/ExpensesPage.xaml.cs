@@ -151,9 +151,7 @@ namespace QuranTeachingApp.Views.Pages
                 // filter, unlike CSV export. An empty table still goes to the print service, since
                 // there is no empty check here.
                 using var context = new QuranDbContext();
-                var query = context.Expenses.AsQueryable();
-
-                var list = await query.OrderByDescending(e => e.ExpenseDate).ToListAsync();
+                var list = await context.Expenses.OrderByDescending(e => e.ExpenseDate).ToListAsync();
                 var document = await PrintService.CreateExpenseReportDocument(list);
                 new PrintPreviewDialog(document).ShowDialog();
             }
