@@ -14,11 +14,11 @@ namespace QuranTeachingApp.Views.Dialogs;
 /// </summary>
 public partial class TeacherDialog : Window
 {
+    private readonly LanguageService _languageService;
     /// <summary>
     /// Each save opens its own QuranDbContext, so the dialog never holds a tracked entity; _teacher
     /// only supplies starting values and the key.
     /// </summary>
-    private readonly LanguageService _languageService;
     private Teacher? _teacher;
 
     /// <summary>
