@@ -80,7 +80,7 @@ public partial class MemorizationPage : Page
             // Average throws on an empty sequence, so a student with no records shows 0 instead.
             double averageProgress = progressList.Any() ? (double)progressList.Average(p => p.CompletionPercentage) : 0;
 
-            var langSvc = QuranTeachingApp.Services.LanguageService.Instance;
+            var langSvc = LanguageService.Instance;
             // The denominator is fixed at 114. Every record with status "Completed" counts, so two
             // completed records for the same chapter count twice. For example, 3 completed records
             // show "3/114".
@@ -93,15 +93,15 @@ public partial class MemorizationPage : Page
         catch (Exception ex)
         {
             Log.Error(ex, "Error loading memorization progress");
-            var langSvc = QuranTeachingApp.Services.LanguageService.Instance;
-            System.Windows.MessageBox.Show(langSvc.GetString("Error") + ": " + ex.Message, langSvc.GetString("Error"), 
-                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            var langSvc = LanguageService.Instance;
+            MessageBox.Show(langSvc.GetString("Error") + ": " + ex.Message, langSvc.GetString("Error"), 
+                MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
     private void BtnAddProgress_Click(object sender, RoutedEventArgs e)
     {
-        var langSvc = QuranTeachingApp.Services.LanguageService.Instance;
+        var langSvc = LanguageService.Instance;
         if (CmbStudent.SelectedItem is Student student)
         {
             var dialog = new QuranTeachingApp.Views.Dialogs.MemorizationProgressDialog(student.StudentID);
@@ -112,8 +112,8 @@ public partial class MemorizationPage : Page
         }
         else
         {
-            System.Windows.MessageBox.Show(langSvc.GetString("SelectStudent"), langSvc.GetString("NoStudentSelected"), 
-                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+            MessageBox.Show(langSvc.GetString("SelectStudent"), langSvc.GetString("NoStudentSelected"), 
+                MessageBoxButton.OK, MessageBoxImage.Warning);
         }
     }
 
@@ -130,8 +130,8 @@ public partial class MemorizationPage : Page
         }
         else
         {
-            System.Windows.MessageBox.Show("الرجاء اختيار سجل من الجدول", "تنبيه", 
-                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+            MessageBox.Show("الرجاء اختيار سجل من الجدول", "تنبيه", 
+                MessageBoxButton.OK, MessageBoxImage.Warning);
         }
     }
 
@@ -140,8 +140,8 @@ public partial class MemorizationPage : Page
         if (MemorizationDataGrid.SelectedItem is MemorizationProgress progress &&
             CmbStudent.SelectedItem is Student student)
         {
-            var result = System.Windows.MessageBox.Show("هل أنت متأكد من حذف سجل حفظ سورة " + progress.SurahNameArabic + "؟", 
-                "تأكيد الحذف", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question);
+            var result = MessageBox.Show("هل أنت متأكد من حذف سجل حفظ سورة " + progress.SurahNameArabic + "؟", 
+                "تأكيد الحذف", MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
             {
                 try
@@ -156,8 +156,8 @@ public partial class MemorizationPage : Page
                         context.MemorizationProgresses.Remove(dbProgress);
                         await context.SaveChangesAsync();
                         
-                        System.Windows.MessageBox.Show("تم الحذف بنجاح", "نجح", 
-                            System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                        MessageBox.Show("تم الحذف بنجاح", "نجح", 
+                            MessageBoxButton.OK, MessageBoxImage.Information);
                         // Reload so that the grid and all four totals leave out the deleted
                         // record.
                         await LoadMemorizationProgress(student.StudentID);
@@ -166,15 +166,15 @@ public partial class MemorizationPage : Page
                 catch (Exception ex)
                 {
                     Log.Error(ex, "Error deleting memorization progress");
-                    System.Windows.MessageBox.Show("خطأ في الحذف: " + ex.Message, "خطأ", 
-                        System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    MessageBox.Show("خطأ في الحذف: " + ex.Message, "خطأ", 
+                        MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
         else
         {
-            System.Windows.MessageBox.Show("الرجاء اختيار سجل من الجدول", "تنبيه", 
-                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+            MessageBox.Show("الرجاء اختيار سجل من الجدول", "تنبيه", 
+                MessageBoxButton.OK, MessageBoxImage.Warning);
         }
     }
 
@@ -201,8 +201,8 @@ public partial class MemorizationPage : Page
         catch (Exception ex)
         {
             Log.Error(ex, "Error printing memorization list");
-            System.Windows.MessageBox.Show("خطأ في الطباعة: " + ex.Message, "خطأ", 
-                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            MessageBox.Show("خطأ في الطباعة: " + ex.Message, "خطأ", 
+                MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -217,8 +217,8 @@ public partial class MemorizationPage : Page
                 ?? (MemorizationDataGrid.ItemsSource as IEnumerable<MemorizationProgress>)?.ToList();
             if (items == null || !items.Any())
             {
-                System.Windows.MessageBox.Show("لا يوجد سجلات حفظ للتصدير", "تنبيه",
-                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                MessageBox.Show("لا يوجد سجلات حفظ للتصدير", "تنبيه",
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -245,8 +245,8 @@ public partial class MemorizationPage : Page
         catch (Exception ex)
         {
             Log.Error(ex, "Error exporting memorization to CSV");
-            System.Windows.MessageBox.Show("خطأ في التصدير: " + ex.Message, "خطأ",
-                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            MessageBox.Show("خطأ في التصدير: " + ex.Message, "خطأ",
+                MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 }
