@@ -50,7 +50,7 @@ public partial class LessonsPage : Page
 
     private async void CmbClass_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        if (CmbClass.SelectedItem is QuranTeachingApp.Models.Class selectedClass)
+        if (CmbClass.SelectedItem is Class selectedClass)
         {
             await LoadLessons(selectedClass.ClassID);
         }
@@ -83,7 +83,7 @@ public partial class LessonsPage : Page
     private async void BtnAdd_Click(object sender, RoutedEventArgs e)
     {
         int? selectedClassId = null;
-        if (CmbClass.SelectedItem is QuranTeachingApp.Models.Class selectedClass)
+        if (CmbClass.SelectedItem is Class selectedClass)
         {
             selectedClassId = selectedClass.ClassID;
         }
@@ -99,12 +99,12 @@ public partial class LessonsPage : Page
 
     private async void BtnEdit_Click(object sender, RoutedEventArgs e)
     {
-        if (LessonsDataGrid.SelectedItem is QuranTeachingApp.Models.Lesson lesson)
+        if (LessonsDataGrid.SelectedItem is Lesson lesson)
         {
             var dialog = new LessonDialog(lesson);
             if (dialog.ShowDialog() == true)
             {
-                if (CmbClass.SelectedItem is QuranTeachingApp.Models.Class selectedClass)
+                if (CmbClass.SelectedItem is Class selectedClass)
                 {
                     await LoadLessons(selectedClass.ClassID);
                 }
@@ -115,7 +115,7 @@ public partial class LessonsPage : Page
     private async void BtnDelete_Click(object sender, RoutedEventArgs e)
     {
         var lang = LanguageService.Instance;
-        if (LessonsDataGrid.SelectedItem is QuranTeachingApp.Models.Lesson lesson)
+        if (LessonsDataGrid.SelectedItem is Lesson lesson)
         {
             var result = MessageBox.Show($"{lang.GetString("DeleteLesson")}: {lesson.SurahName}?", lang.GetString("ConfirmDelete"), MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
@@ -132,7 +132,7 @@ public partial class LessonsPage : Page
                         context.Lessons.Remove(lessonToDelete);
                         await context.SaveChangesAsync();
                         
-                        if (CmbClass.SelectedItem is QuranTeachingApp.Models.Class selectedClass)
+                        if (CmbClass.SelectedItem is Class selectedClass)
                         {
                             await LoadLessons(selectedClass.ClassID);
                         }
@@ -190,7 +190,7 @@ public partial class LessonsPage : Page
                 return;
             }
             
-            var selectedClass = CmbClass.SelectedItem as QuranTeachingApp.Models.Class;
+            var selectedClass = CmbClass.SelectedItem as Class;
             var className = selectedClass?.ClassNameArabic ?? "الفصل";
             
             var headers = new[] { "الرقم", "التاريخ", "الفصل", "السورة", "السورة بالعربي", 
