@@ -310,12 +310,12 @@ namespace QuranTeachingApp.Views.Pages
         {
             try
             {
-                var bitmap = new System.Windows.Media.Imaging.BitmapImage();
+                var bitmap = new BitmapImage();
                 bitmap.BeginInit();
                 // OnLoad reads the whole image during EndInit and releases the file. Without it
                 // the file stays locked while shown, and saving the same logo again could fail to
                 // overwrite it.
-                bitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
                 bitmap.UriSource = new Uri(path);
                 bitmap.EndInit();
                 ImgLogo.Source = bitmap;

@@ -174,8 +174,8 @@ namespace QuranTeachingApp.Views.Pages
             {
                 // Print and export use exactly what the grid currently shows, so a search filter
                 // also filters the printout and the file.
-                var students = StudentsDataGrid.ItemsSource as System.Collections.Generic.List<Student> 
-                    ?? (StudentsDataGrid.ItemsSource as System.Collections.Generic.IEnumerable<Student>)?.ToList();
+                var students = StudentsDataGrid.ItemsSource as List<Student> 
+                    ?? (StudentsDataGrid.ItemsSource as IEnumerable<Student>)?.ToList();
 
                 if (students == null || !students.Any())
                 {
@@ -198,8 +198,8 @@ namespace QuranTeachingApp.Views.Pages
         {
             try
             {
-                var students = StudentsDataGrid.ItemsSource as System.Collections.Generic.List<Student>
-                    ?? (StudentsDataGrid.ItemsSource as System.Collections.Generic.IEnumerable<Student>)?.ToList();
+                var students = StudentsDataGrid.ItemsSource as List<Student>
+                    ?? (StudentsDataGrid.ItemsSource as IEnumerable<Student>)?.ToList();
 
                 if (students == null || !students.Any())
                 {

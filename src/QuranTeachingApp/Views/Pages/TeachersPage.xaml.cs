@@ -182,8 +182,8 @@ namespace QuranTeachingApp.Views.Pages
             {
                 // Takes the rows currently shown, whether from a full load or a search. An empty
                 // grid stops with a warning.
-                var teachers = TeachersDataGrid.ItemsSource as System.Collections.Generic.List<Teacher> 
-                    ?? (TeachersDataGrid.ItemsSource as System.Collections.Generic.IEnumerable<Teacher>)?.ToList();
+                var teachers = TeachersDataGrid.ItemsSource as List<Teacher> 
+                    ?? (TeachersDataGrid.ItemsSource as IEnumerable<Teacher>)?.ToList();
                 if (teachers == null || !teachers.Any())
                 {
                     MessageBox.Show("لا يوجد معلمين للتصدير", "تنبيه", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -215,7 +215,7 @@ namespace QuranTeachingApp.Views.Pages
         {
             try
             {
-                Models.Teacher? teacher = null;
+                Teacher? teacher = null;
                 // The row button's Tag is bound to TeacherID, so the card prints that row's
                 // teacher even when it is not selected. The selected row is used only when no int
                 // Tag is present.
