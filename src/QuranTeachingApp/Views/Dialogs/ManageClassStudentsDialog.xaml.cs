@@ -46,7 +46,7 @@ namespace QuranTeachingApp.Views.Dialogs
         /// Reloads both lists from the database. Available students are active students not
         /// enrolled in this class. Enrolled rows include every status, including inactive students.
         /// </summary>
-        private async System.Threading.Tasks.Task LoadStudents()
+        private async Task LoadStudents()
         {
             try
             {

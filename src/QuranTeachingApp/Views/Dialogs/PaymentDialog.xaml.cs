@@ -62,7 +62,7 @@ namespace QuranTeachingApp.Views.Dialogs
             }
         }
 
-        private async System.Threading.Tasks.Task LoadPaymentData()
+        private async Task LoadPaymentData()
         {
             if (_existingPayment == null) return;
 

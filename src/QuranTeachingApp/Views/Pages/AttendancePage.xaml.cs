@@ -88,7 +88,7 @@ namespace QuranTeachingApp.Views.Pages
             };
         }
 
-        private async System.Threading.Tasks.Task LoadClasses()
+        private async Task LoadClasses()
         {
             try
             {
@@ -132,7 +132,7 @@ namespace QuranTeachingApp.Views.Pages
             }
         }
 
-        private async System.Threading.Tasks.Task LoadAttendance(int classId, DateTime date)
+        private async Task LoadAttendance(int classId, DateTime date)
         {
             try
             {

@@ -40,7 +40,7 @@ namespace QuranTeachingApp.Views.Pages
         /// export read that list back, so they always follow the current search filter. A blank or
         /// whitespace-only search returns every donation.
         /// </summary>
-        private async System.Threading.Tasks.Task LoadDonations(string? searchText = null)
+        private async Task LoadDonations(string? searchText = null)
         {
             var version = ++_loadVersion;
             try

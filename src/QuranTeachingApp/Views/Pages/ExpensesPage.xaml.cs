@@ -46,7 +46,7 @@ namespace QuranTeachingApp.Views.Pages
             await LoadExpenses();
         }
 
-        private async System.Threading.Tasks.Task LoadExpenses()
+        private async Task LoadExpenses()
         {
             try
             {

@@ -135,7 +135,7 @@ namespace QuranTeachingApp.Views.Pages
         /// Both date parameters are unused here: every student is listed, and the header shows the
         /// creation time instead of a period.
         /// </summary>
-        private async System.Threading.Tasks.Task<string> GenerateStudentReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
+        private async Task<string> GenerateStudentReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
         {
             var students = await context.Students
                 .OrderBy(s => s.FirstName)
@@ -176,7 +176,7 @@ namespace QuranTeachingApp.Views.Pages
             return report;
         }
 
-        private async System.Threading.Tasks.Task<string> GenerateClassReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
+        private async Task<string> GenerateClassReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
         {
             var query = context.Classes
                 .Include(c => c.Teacher)
@@ -219,7 +219,7 @@ namespace QuranTeachingApp.Views.Pages
             return report;
         }
 
-        private async System.Threading.Tasks.Task<string> GenerateTeacherReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
+        private async Task<string> GenerateTeacherReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
         {
             // Filtered by when the teacher record was created, not by class dates. Teachers added
             // outside the range are excluded.
@@ -263,7 +263,7 @@ namespace QuranTeachingApp.Views.Pages
             return report;
         }
 
-        private async System.Threading.Tasks.Task<string> GenerateAttendanceReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
+        private async Task<string> GenerateAttendanceReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
         {
             var query = context.Attendances
                 .Include(a => a.Student)
@@ -310,7 +310,7 @@ namespace QuranTeachingApp.Views.Pages
             return report;
         }
 
-        private async System.Threading.Tasks.Task<string> GenerateMemorizationReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
+        private async Task<string> GenerateMemorizationReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
         {
             var query = context.MemorizationProgresses
                 .Include(m => m.Student)
@@ -352,7 +352,7 @@ namespace QuranTeachingApp.Views.Pages
             return report;
         }
 
-        private async System.Threading.Tasks.Task<string> GenerateAssessmentsReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
+        private async Task<string> GenerateAssessmentsReport(QuranDbContext context, DateTime dateFrom, DateTime dateTo)
         {
             var query = context.Assessments
                 .Include(a => a.Student)

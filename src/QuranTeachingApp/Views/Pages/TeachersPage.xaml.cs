@@ -39,7 +39,7 @@ namespace QuranTeachingApp.Views.Pages
         /// <summary>
         /// Loads all teachers untracked and ordered by ID. Failures are logged and shown.
         /// </summary>
-        private async System.Threading.Tasks.Task LoadTeachers()
+        private async Task LoadTeachers()
         {
             try
             {

@@ -25,7 +25,7 @@ namespace QuranTeachingApp.Views.Pages
             await LoadUsers();
         }
 
-        private async System.Threading.Tasks.Task LoadUsers()
+        private async Task LoadUsers()
         {
             try
             {

@@ -36,7 +36,7 @@ namespace QuranTeachingApp.Views.Pages
             await LoadZakat();
         }
 
-        private async System.Threading.Tasks.Task LoadZakat()
+        private async Task LoadZakat()
         {
             try
             {
