@@ -1126,8 +1126,6 @@ namespace QuranTeachingApp.Services
             // header array.
             foreach (var col in headers)
             {
-                // Class names fall back from the Arabic to the other name. A missing teacher or
-                // schedule gives an empty cell.
                 table.ColumnDefinitions.Add(new ColumnDefinition { Width = new System.Windows.GridLength(1, System.Windows.GridUnitType.Star) });
             }
 
@@ -1159,6 +1157,8 @@ namespace QuranTeachingApp.Services
             foreach (var cls in classes.Take(20))
             {
                 table.RowDefinitions.Add(new RowDefinition { Height = System.Windows.GridLength.Auto });
+                // Class names fall back from the Arabic to the other name. A missing teacher or
+                // schedule gives an empty cell.
                 var data = new[] {
                     cls.ClassID.ToString(),
                     cls.ClassNameArabic ?? cls.ClassName,
